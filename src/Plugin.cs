@@ -162,7 +162,7 @@ namespace BelbeNex.Traduction
                     translatedSamples++;
                     Logger.LogDebug("VF appliquée : " + token);
                 }
-                else if (!DisableTranslation.Value && engine.Knows(token) && unmatchedSamples < 3)
+                else if (result == translated && !DisableTranslation.Value && engine.Knows(token) && unmatchedSamples < 3)
                 {
                     unmatchedSamples++;
                     Logger.LogDebug("VF : token connu, texte courant non reconnu ou déjà traduit : " + token);
