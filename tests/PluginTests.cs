@@ -34,7 +34,7 @@ namespace Tests
             if (settings != null) File.WriteAllText(SettingsPath, settings);
             Directory.SetCurrentDirectory(folder);
             ModSettingsManager.Options.Clear();
-            Assert.NotNull(typeof(KizunaBook).Assembly);
+            Assert.NotNull(typeof(KizunaBook).Assembly); // the soft dependency is loaded
             Plugin = Loader.AddComponent<Plugin>();
             Call(Plugin, "Start");
             Language.english = new Language(new Dictionary<string, string> { [Primary] = Shoot, ["COMMANDO_BODY_NAME"] = "Commando" });
