@@ -4,12 +4,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 using BelbeNex.Traduction;
 using KizunaMod;
-using RiskOfOptions;
 using Rewired;
+using RiskOfOptions;
 using RiskOfOptions.Options;
 using RoR2;
 using RoR2.UI;
@@ -105,12 +106,9 @@ Notify("Mouse moved 3 px", ReInput.controllers.Mouse);
 // Unload: the game destroys the plugin's object; its text is the game's own again.
 Console.WriteLine("\n== Unload");
 UnityEngine.Object.Destroy(loader);
-foreach (var token in english.Keys)
-{
-    Console.WriteLine(token + "\n  " + Language.english.GetLocalizedStringByToken(token));
-    Console.WriteLine("  Text.Now: " + new KizunaBook.Text { en = english[token] }.Now);
-    break;
-}
+var (firstToken, firstText) = english.First();
+Console.WriteLine(firstToken + "\n  " + Language.english.GetLocalizedStringByToken(firstToken));
+Console.WriteLine("  Text.Now: " + new KizunaBook.Text { en = firstText }.Now);
 
 void Notify(string what, Controller controller)
 {
