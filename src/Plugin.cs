@@ -89,7 +89,7 @@ namespace BelbeNex.Traduction
                 ModSettingsManager.AddOption(new CheckBoxOption(DisableTranslation, new CheckBoxConfig
                 {
                     name = "Pour ce cher Bastien",
-                    description = "Désactive la traduction."
+                    description = TranslationSettings.DisableDescription
                 }), Guid, Name);
                 ModSettingsManager.AddOption(new CheckBoxOption(StableMenuInput, new CheckBoxConfig
                 {
