@@ -1,9 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BepInEx;
-using BepInEx.Configuration;
-using HarmonyLib;
-using RoR2;
 using RoR2.UI.MainMenu;
 using UnityEngine;
 using TMPro;
@@ -95,7 +91,7 @@ namespace BelbeNex.Traduction
 
         void RefreshCredit()
         {
-            var controller = RoR2.UI.MainMenu.MainMenuController.instance;
+            var controller = MainMenuController.instance;
             bool show = controller != null && controller.isActiveAndEnabled
                 && controller.currentMenuScreen == controller.titleMenuScreen
                 && Plugin.ShowCredit.Value

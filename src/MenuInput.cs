@@ -83,7 +83,7 @@ namespace BelbeNex.Traduction
                 && controllers.Keyboard.GetAnyButtonDown() ? controllers.Keyboard : null;
         }
 
-        void Changed(On.RoR2.UI.MPEventSystem.orig_OnLastActiveControllerChanged orig, MPEventSystem self, Rewired.Player player, Rewired.Controller controller)
+        void Changed(On.RoR2.UI.MPEventSystem.orig_OnLastActiveControllerChanged orig, MPEventSystem self, Player player, Controller controller)
         {
             var state = State(self);
             if (enabled() && InMenu(self) && self.currentInputSource == MPEventSystem.InputSource.Gamepad) state.ObserveGamepad();
