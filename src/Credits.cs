@@ -47,13 +47,11 @@ namespace BelbeNex.Traduction
             // Rows are spaced by one height plus 10 scaled pixels: at scale 1 they sit at y 20, 56
             // and 92.
             float[] rows = { m, m + h + 10f * scale, m + 2f * (h + 10f * scale) };
-            for (int r=0;r<rows.Length;r++)
+            foreach (float y in rows)
             {
-                float y = rows[r];
                 float[] xs = { (width-w)/2f, width-m-w, m };
-                for (int c=0;c<xs.Length;c++)
+                foreach (float x in xs)
                 {
-                    float x = xs[c];
                     var candidate = new CreditRect(x, y, w, h);
                     // Rejects slots whose top would reach the screen top; nothing checks the
                     // bottom because rows start at the margin.
